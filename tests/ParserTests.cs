@@ -16,6 +16,18 @@ namespace Telmevik.ComplementoPagos.Tests
         {
             string archivo = Path.GetTempFileName();
             File.WriteAllText(archivo, texto);
+            try
+            {
+                return EjecutarMain(new[] { archivo });
+            }
+            finally
+            {
+                File.Delete(archivo);
+            }
+        }
+
+        static (int codigo, string salida, string error) EjecutarMain(string[] args)
+        {
             var salida = new StringWriter();
             var error = new StringWriter();
             var salidaAnterior = Console.Out;
@@ -24,14 +36,13 @@ namespace Telmevik.ComplementoPagos.Tests
             Console.SetError(error);
             try
             {
-                int codigo = Program.Main(new[] { archivo });
+                int codigo = Program.Main(args);
                 return (codigo, salida.ToString(), error.ToString());
             }
             finally
             {
                 Console.SetOut(salidaAnterior);
                 Console.SetError(errorAnterior);
-                File.Delete(archivo);
             }
         }
 
@@ -72,18 +83,9 @@ namespace Telmevik.ComplementoPagos.Tests
         [Fact]
         public void SinArchivoMuestraUso()
         {
-            var error = new StringWriter();
-            var errorAnterior = Console.Error;
-            Console.SetError(error);
-            try
-            {
-                Assert.Equal(1, Program.Main(new string[0]));
-            }
-            finally
-            {
-                Console.SetError(errorAnterior);
-            }
-            Assert.StartsWith("Uso:", error.ToString());
+            var (codigo, _, error) = EjecutarMain(new string[0]);
+            Assert.Equal(1, codigo);
+            Assert.StartsWith("Uso:", error);
         }
     }
 
