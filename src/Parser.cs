@@ -1,6 +1,7 @@
 using Telmevik.ComplementoPagos.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -84,7 +85,7 @@ namespace Telmevik.ComplementoPagos
                         // Declaring the prefix makes the serializer write pago20: on the elements
                         // in that namespace instead of a generated prefix.
                         namespaces.Add("pago20", "http://www.sat.gob.mx/Pagos20");
-                        namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema");
+                        namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
 
                         serializer.Serialize(utf8, pagos, namespaces);
                         xml = utf8.ToString();
@@ -118,6 +119,10 @@ namespace Telmevik.ComplementoPagos
             // [retenciondr] and [trasladodr] share this parent slot, because both hang from the
             // current [docrelacionado].
             string padreTraslado = "";
+            // Ids restart at 001 on every call, so the index and the model of an earlier call on
+            // this parser are dropped first.
+            pagos.Clear();
+            Pagos = new Models.Pagos();
 
             foreach (string linea in lineas)
             {
@@ -434,9 +439,9 @@ namespace Telmevik.ComplementoPagos
                         case "certpago":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                // Stores the text as bytes in the system's default ANSI code page.
-                                // The bytes depend on the machine's regional settings.
-                                pago.CertPago = Encoding.Default.GetBytes(obtenerValor(itemActual));
+                                // The text is the certificate in Base64, so it is decoded here and
+                                // the serializer writes it back unchanged.
+                                pago.CertPago = Convert.FromBase64String(obtenerValor(itemActual));
                             }
                             break;
                         case "cadpago":
@@ -448,7 +453,7 @@ namespace Telmevik.ComplementoPagos
                         case "sellopago":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                pago.SelloPago = Encoding.Default.GetBytes(obtenerValor(itemActual));
+                                pago.SelloPago = Convert.FromBase64String(obtenerValor(itemActual));
                             }
                             break;
                     }
@@ -866,14 +871,14 @@ namespace Telmevik.ComplementoPagos
             }
         }
         /// <summary>
-        /// Empty input gives 0. Otherwise decimal.Parse uses the current culture, so the decimal
-        /// separator in the file must match the machine's settings or the parse throws.
+        /// Empty input gives 0. Otherwise decimal.Parse uses the invariant culture, so the decimal
+        /// separator in the file is the dot on any machine.
         /// </summary>
         decimal ObtenerDecimal(string item)
         {
             if (!string.IsNullOrEmpty(item))
             {
-                return decimal.Parse(item);
+                return decimal.Parse(item, CultureInfo.InvariantCulture);
             }
             return decimal.Zero;
         }
@@ -881,7 +886,7 @@ namespace Telmevik.ComplementoPagos
         {
             if (!string.IsNullOrEmpty(item))
             {
-                return decimal.Parse(item);
+                return decimal.Parse(item, CultureInfo.InvariantCulture);
             }
             return decimal.Zero;
         }

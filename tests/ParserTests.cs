@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Telmevik.ComplementoPagos.Models;
@@ -49,16 +50,20 @@ namespace Telmevik.ComplementoPagos.Tests
         [Fact]
         public void ConvierteArchivoEnXml()
         {
+            // A culture whose thousands separator is the dot: amounts are still read with a dot decimal.
+            var culturaAnterior = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var (codigo, salida, error) = Ejecutar(
-                "[pagos]\n[totales]\nmontototalpagos;100\n[pago]\nmonto;100\n" +
+                "[pagos]\n[totales]\nmontototalpagos;100.5\n[pago]\nmonto;100\n" +
                 "[docrelacionado]\niddocumento;ABC\n[trasladodr]\nbasedr;100\n[retenciondr]\nimportedr;10\n" +
-                "[trasladop]\nbasep;100\n[retencionp]\nimportep;10\n[pago]\nmonto;5\n");
+                "[trasladop]\nbasep;100\n[retencionp]\nimportep;10\n[pago]\nmonto;5\ncertpago;QUJD\n");
+            CultureInfo.CurrentCulture = culturaAnterior;
             Assert.Equal(0, codigo);
             Assert.Equal("", error);
             Assert.Contains("encoding=\"utf-8\"", salida);
             Assert.Contains("<pago20:Pagos ", salida);
             Assert.Contains("xmlns:pago20=\"http://www.sat.gob.mx/Pagos20\"", salida);
-            Assert.Contains("<pago20:Totales MontoTotalPagos=\"100\" />", salida);
+            Assert.Contains("<pago20:Totales MontoTotalPagos=\"100.5\" />", salida);
             Assert.Contains("<pago20:DoctoRelacionado IdDocumento=\"ABC\"", salida);
             Assert.Contains("<pago20:RetencionesDR>", salida);
             Assert.Contains("<pago20:RetencionDR BaseDR=\"0\" TasaOCuotaDR=\"0\" ImporteDR=\"10\" />", salida);
@@ -66,7 +71,7 @@ namespace Telmevik.ComplementoPagos.Tests
             Assert.Contains("<pago20:TrasladoDR BaseDR=\"100\" />", salida);
             Assert.Contains("<pago20:RetencionP ImporteP=\"10\" />", salida);
             Assert.Contains("<pago20:TrasladoP BaseP=\"100\" />", salida);
-            Assert.Contains("<pago20:Pago Monto=\"5\" />", salida);
+            Assert.Contains("<pago20:Pago Monto=\"5\" CertPago=\"QUJD\" />", salida);
             Assert.True(salida.IndexOf("<pago20:Totales") < salida.IndexOf("<pago20:Pago "));
             Assert.True(salida.IndexOf("<pago20:DoctoRelacionado") < salida.IndexOf("<pago20:ImpuestosP>"));
         }
@@ -102,8 +107,12 @@ namespace Telmevik.ComplementoPagos.Tests
         [Fact]
         public void GenerarPagosDevuelveElModeloONull()
         {
-            var pagos = new Parser().GenerarPagos(Lineas(
-                "[pagos]\n[totales]\nmontototalpagos;7\n[pago]\nmonto;7\nmonedap;MXN\n[docrelacionado]\niddocumento;X\n[trasladodr]\nimportedr;1\n"));
+            var lineas = Lineas(
+                "[pagos]\n[totales]\nmontototalpagos;7\n[pago]\nmonto;7\nmonedap;MXN\n[docrelacionado]\niddocumento;X\n[trasladodr]\nimportedr;1\n");
+            // A second call on the same parser gives the same model, not doubled entries.
+            var parser = new Parser();
+            parser.GenerarPagos(lineas);
+            var pagos = parser.GenerarPagos(lineas);
             Assert.Equal(7m, pagos.Totales.MontoTotalPagos);
             var pago = Assert.Single(pagos.Pago);
             Assert.Equal("MXN", pago.MonedaP);
