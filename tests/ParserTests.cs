@@ -9,7 +9,7 @@ using Xunit;
 namespace Telmevik.ComplementoPagos.Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: the program run on a file, as the console starts it.
+    /// The program run on a file, as the console starts it: the XML, or an error for a broken file.
     /// </summary>
     public class ProgramTests
     {
@@ -95,7 +95,7 @@ namespace Telmevik.ComplementoPagos.Tests
     }
 
     /// <summary>
-    /// Jobs 3 and 4, and the rules the conversion rests on.
+    /// GenerarPagos and serializarXML, and the rules the conversion rests on.
     /// </summary>
     public class ParserTests
     {
