@@ -364,7 +364,7 @@ namespace Telmevik.ComplementoPagos
                         case "fechapago":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                pago.FechaPago = (obtenerValor(itemActual));
+                                pago.FechaPago = obtenerValor(itemActual);
                             }
                             break;
                         case "formadepagop":
@@ -446,7 +446,7 @@ namespace Telmevik.ComplementoPagos
                         case "cadpago":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                pago.CadPago = (obtenerValor(itemActual));
+                                pago.CadPago = obtenerValor(itemActual);
                             }
                             break;
                         case "sellopago":
@@ -506,7 +506,7 @@ namespace Telmevik.ComplementoPagos
                         case "serie":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                doctorelacionado.Serie = (obtenerValor(itemActual));
+                                doctorelacionado.Serie = obtenerValor(itemActual);
                             }
                             break;
                         case "folio":
@@ -739,7 +739,7 @@ namespace Telmevik.ComplementoPagos
                         case "impuestop":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                retencionp.ImpuestoP = (obtenerValor(itemActual));
+                                retencionp.ImpuestoP = obtenerValor(itemActual);
                             }
                             break;
                         case "importep":
@@ -789,7 +789,7 @@ namespace Telmevik.ComplementoPagos
                         case "impuestop":
                             if (!string.IsNullOrEmpty(obtenerValor(itemActual)))
                             {
-                                trasladop.ImpuestoP = (obtenerValor(itemActual));
+                                trasladop.ImpuestoP = obtenerValor(itemActual);
                             }
                             break;
                         case "tipofactorp":
