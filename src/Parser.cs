@@ -75,20 +75,17 @@ namespace Telmevik.ComplementoPagos
             string xml;
             try
             {
-                using (var memoryStream = new MemoryStream())
+                using (StringWriter utf8 = new Utf8StringWriter())
                 {
-                    using (StringWriter utf8 = new Utf8StringWriter())
-                    {
-                        XmlSerializer serializer = new XmlSerializer(typeof(Pagos));
-                        XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
-                        // Declaring the prefix makes the serializer write pago20: on the elements
-                        // in that namespace instead of a generated prefix.
-                        namespaces.Add("pago20", "http://www.sat.gob.mx/Pagos20");
-                        namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
+                    XmlSerializer serializer = new XmlSerializer(typeof(Pagos));
+                    XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
+                    // Declaring the prefix makes the serializer write pago20: on the elements
+                    // in that namespace instead of a generated prefix.
+                    namespaces.Add("pago20", "http://www.sat.gob.mx/Pagos20");
+                    namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
 
-                        serializer.Serialize(utf8, pagos, namespaces);
-                        xml = utf8.ToString();
-                    }
+                    serializer.Serialize(utf8, pagos, namespaces);
+                    xml = utf8.ToString();
                 }
                               
             }
